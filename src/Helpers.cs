@@ -1,0 +1,15 @@
+static class Helpers 
+{
+    public static bool[] DeserializeUint (uint value)
+    {
+	bool[] boolArray = new bool[32];
+
+	for (int i=0 ; i<32 ; i++)
+	{
+		boolArray[i] = ((value & (uint)(1)) == (uint)(1));
+		value >>= 1;
+	}
+	return boolArray;
+    }
+
+}
