@@ -149,6 +149,7 @@ public class SERVER_GameManagementScript : NetworkBehaviour
 	public void StopGame()
 	{	
 		SetGameState(GameState.LOBBY);
+		stopGameRpc();
 	}
     [ObserversRpc] public void stopGameRpc()
     {
