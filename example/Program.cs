@@ -5,8 +5,8 @@ using System;
 var scene = new GameScene(args.Length > 0 ? args[0] : "grenade");
 for (string line; (line = Console.ReadLine()) != null;)
 {
-    if (scene.Run(line))
-    {
-        Console.WriteLine(scene.Status());
-    }
+	if (scene.Run(line))
+	{
+		Console.WriteLine(scene.Status());
+	}
 }

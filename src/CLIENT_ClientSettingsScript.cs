@@ -2,11 +2,11 @@ using UnityEngine;
 
 public class CLIENT_ClientSettingsScript : MonoBehaviour
 {
-    public static CLIENT_ClientSettingsScript Instance;
-    public float cv_globalVolume = 1;
+	public static CLIENT_ClientSettingsScript Instance;
+	public float cv_globalVolume = 1;
 
-    private void Awake()
-    {
-        Instance = this;
-    }
+	private void Awake()
+	{
+		Instance = this;
+	}
 }
