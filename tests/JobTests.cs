@@ -95,7 +95,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void Grenade_flies_past_its_shooter_and_explodes_on_the_dummy_once_per_entity()
+	public void Grenade_flies_past_its_shooter_and_explodes_on_the_dummy()
 	{
 		Play("grenade", "fire", "40");
 		Assert.Equal(5, Player().weapon().currentAmmo);
@@ -132,12 +132,19 @@ public class JobTests
 	}
 
 	[Fact]
-	public void Explosion_hurts_and_knocks_back_its_shooter()
+	public void Explosion_hits_each_entity_once_with_self_damage_and_knockback()
 	{
 		Play("grenade", "100 look=0,-1", "fire", "30");
 		Assert.Equal(100 - 2 * 15, Player().escr.health.Value);
 		Assert.True(Player().transform.position.z < -0.5f);
 		Assert.Equal(100, Dummy.health.Value);
+		Play("grenade", "100 look=0,-1");
+		var launcher = (WEAPON_BasicProjectileWeapon)Player().weapon();
+		((PROJ_GrenadeLauncher_GrenadeScript)launcher.projectilePrefab).explosionObj.wv_explosionKnockback = 0;
+		scene.Run("fire");
+		scene.Run("30");
+		// Both of the player's hitboxes are inside each explosion.
+		Assert.Equal(100 - 2 * 15, Player().escr.health.Value);
 	}
 
 	[Fact]
