@@ -14,11 +14,15 @@ public class JobTests
 	PLAYER_PlayerScript Player(int i = 0) => scene.manager.N_Players[i];
 	SERVER_EntityScript Dummy => scene.dummy;
 
-	GameScene Play(string weapon, params string[] lines)
+	void Play(string weapon, params string[] lines)
 	{
 		scene = new GameScene(weapon);
+		Run(lines);
+	}
+
+	void Run(params string[] lines)
+	{
 		foreach (string line in lines) scene.Run(line);
-		return scene;
 	}
 
 	// What the stand-ins print (sounds, logs) while the lines run.
@@ -52,7 +56,7 @@ public class JobTests
 			float peak = 0;
 			for (int i = 0; i < 60; i++)
 			{
-				scene.Run(held);
+				Run(held);
 				peak = Math.Max(peak, Player().transform.position.y);
 			}
 			return peak;
@@ -68,7 +72,7 @@ public class JobTests
 		Play("grenade", "look=30,0", "100 look=0,1");
 		Assert.Equal(30, Player().transform.eulerAngles.y, 2);
 		Assert.Equal(360 - 67.5f, Player().transform.Find("Camera").localEulerAngles.x, 2);
-		scene.Run("200 look=0,-1");
+		Run("200 look=0,-1");
 		Assert.Equal(67.5f, Player().transform.Find("Camera").localEulerAngles.x, 2);
 	}
 
@@ -77,10 +81,9 @@ public class JobTests
 	{
 		Play("grenade", "escape");
 		Assert.Equal((CursorLockMode.Locked, false), (Cursor.lockState, Cursor.visible));
-		scene.Run("");
-		scene.Run("escape");
+		Run("", "escape");
 		Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
-		scene.Run("o");
+		Run("o");
 		Assert.Equal((CursorLockMode.Locked, false), (Cursor.lockState, Cursor.visible));
 	}
 
@@ -97,7 +100,9 @@ public class JobTests
 	[Fact]
 	public void Grenade_flies_past_its_shooter_and_explodes_on_the_dummy()
 	{
-		Play("grenade", "fire", "40");
+		Play("grenade");
+		// Where it met the dummy, the grenade's velocity had fallen by 12 steps of gravity.
+		Assert.Contains("(0.00, -0.12, 20.00)", Printed(() => Run("fire", "40")));
 		Assert.Equal(5, Player().weapon().currentAmmo);
 		Assert.Equal(100, Player().escr.health.Value);
 		// One process: the host's shot also runs FireGunRPC, so two grenades, each explosion hitting once.
@@ -111,12 +116,11 @@ public class JobTests
 		Assert.Equal(5, Player().weapon().currentAmmo);
 		Play("grenade");
 		Player().weapon().wv_isFullAuto = true;
-		scene.Run("62 fire");
+		Run("62 fire");
 		Assert.Equal(6 - 3, Player().weapon().currentAmmo);
 		Play("grenade");
 		Player().weapon().currentAmmo = 0;
-		scene.Run("fire");
-		scene.Run("40");
+		Run("fire", "40");
 		Assert.Equal(100, Dummy.health.Value);
 	}
 
@@ -141,8 +145,7 @@ public class JobTests
 		Play("grenade", "100 look=0,-1");
 		var launcher = (WEAPON_BasicProjectileWeapon)Player().weapon();
 		((PROJ_GrenadeLauncher_GrenadeScript)launcher.projectilePrefab).explosionObj.wv_explosionKnockback = 0;
-		scene.Run("fire");
-		scene.Run("30");
+		Run("fire", "30");
 		// Both of the player's hitboxes are inside each explosion.
 		Assert.Equal(100 - 2 * 15, Player().escr.health.Value);
 	}
@@ -160,7 +163,7 @@ public class JobTests
 	{
 		Play("burst", "fire", "4");
 		Assert.Equal(90, Dummy.health.Value);
-		scene.Run("20");
+		Run("20");
 		Assert.Equal(70, Dummy.health.Value);
 		Assert.Equal(27, Player().weapon().currentAmmo);
 	}
@@ -170,8 +173,7 @@ public class JobTests
 	{
 		Play("shotgun", "join", "30 a", "60", "10 look=9,0", "fire", "45");
 		Assert.Equal(36, Player(1).escr.health.Value);
-		scene.Run("fire");
-		scene.Run("2");
+		Run("fire", "2");
 		Assert.Equal(100, Player(1).escr.health.Value);
 		Assert.Equal(new Vector3(4, 1, -4), Player(1).transform.position);
 		Assert.Equal(48, Player(1).escr.S_iframes);
@@ -186,9 +188,9 @@ public class JobTests
 	{
 		Play("grenade");
 		Player().transform.position = new Vector3(0, -20, 0);
-		Assert.Contains("[sound] hurt at volume 0.1", Printed(() => scene.Run("5")));
+		Assert.Contains("[sound] hurt at volume 0.1", Printed(() => Run("5")));
 		Assert.Equal(50, Player().escr.health.Value);
-		scene.Run("6");
+		Run("6");
 		Assert.Equal(100, Player().escr.health.Value);
 		Assert.Equal(new Vector3(4, 1, -4), Player().transform.position);
 	}
@@ -197,13 +199,13 @@ public class JobTests
 	public void Dummy_heals_in_iframes_and_after_200_quiet_steps()
 	{
 		Play("shotgun", "fire", "2");
-		scene.Run("190");
+		Run("190");
 		Assert.Equal(36, Dummy.health.Value);
-		scene.Run("20");
+		Run("20");
 		Assert.True(Dummy.health.Value > 36);
 		Play("shotgun", "fire", "45", "fire", "2");
 		Assert.Equal((1f, 99), (Dummy.health.Value, Dummy.S_iframes));
-		scene.Run("99");
+		Run("99");
 		Assert.Equal(99, Dummy.health.Value);
 	}
 
@@ -214,10 +216,10 @@ public class JobTests
 		Assert.Equal(0.36f, Dummy.healthBar.value, 3);
 		Assert.InRange(Dummy.healthBarFollow.value, 0.37f, 0.99f);
 		Assert.Equal(Color.red, Dummy.healthBarFill.color);
-		scene.Run("60");
+		Run("60");
 		Assert.Equal(0.36f, Dummy.healthBarFollow.value, 3);
 		Dummy.setIFrames(10);
-		scene.Run("");
+		Run("");
 		Assert.Equal(Color.cyan, Dummy.healthBarFill.color);
 	}
 
@@ -229,12 +231,11 @@ public class JobTests
 		Assert.NotNull(SERVER_settingsScript.Instance);
 		Assert.Equal(20, new Vector3(Camera.main.transform.position.x, 0, Camera.main.transform.position.z).magnitude, 3);
 		Assert.True(Camera.main.transform.position.z > 0.9f);
-		scene.Run("o");
-		scene.Run("");
+		Run("o", "");
 		Assert.Equal(SERVER_GameManagementScript.GameState.PLAY, scene.manager.currentGameState.Value);
 		Assert.Null(Camera.main);
 		Assert.Equal(new Vector3(4, 1, -4), Player().transform.position);
-		scene.Run("stop");
+		Run("stop");
 		Assert.Equal(SERVER_GameManagementScript.GameState.LOBBY, scene.manager.currentGameState.Value);
 		Assert.Equal(scene.lobbyCamera, Camera.main);
 		Assert.Equal(CursorLockMode.None, Cursor.lockState);
@@ -249,10 +250,10 @@ public class JobTests
 		zone.AddComponent<BoxCollider>().isTrigger = true;
 		var forward = zone.AddComponent<SERVER_colliderForwardScript>();
 		forward.layerMask = 1 << GameScene.PlayerLayer;
-		scene.Run("40 w");
+		Run("40 w");
 		Assert.True(forward.hasHits());
 		Assert.Equal(Player().GetComponent<Collider>(), Assert.Single(forward.hits));
-		scene.Run("60 s");
+		Run("60 s");
 		Assert.False(forward.hasHits());
 	}
 
