@@ -181,10 +181,14 @@ public class GameScene
 	// "[N] token..." holds its keys for N frames; join and stop are done once. False for a comment.
 	public bool Run(string line)
 	{
-		var tokens = new List<string>(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
 		if (line.TrimStart().StartsWith("#")) return false;
+		var tokens = new List<string>(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
 		int frames = 1;
-		if (tokens.Count > 0 && int.TryParse(tokens[0], out frames)) tokens.RemoveAt(0); else frames = 1;
+		if (tokens.Count > 0 && int.TryParse(tokens[0], out int n))
+		{
+			frames = n;
+			tokens.RemoveAt(0);
+		}
 		if (tokens.Remove("join")) manager.onClientJoin(new NetworkConnection(++clients));
 		if (tokens.Remove("stop")) manager.StopGame();
 		var keys = new List<string>();

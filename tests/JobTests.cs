@@ -28,10 +28,11 @@ public class JobTests
 	// What the stand-ins print (sounds, logs) while the lines run.
 	string Printed(Action run)
 	{
+		TextWriter console = Console.Out;
 		var output = new StringWriter();
 		Console.SetOut(output);
 		run();
-		Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+		Console.SetOut(console);
 		return output.ToString();
 	}
 
