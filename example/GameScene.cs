@@ -131,7 +131,6 @@ public class GameScene
 		burst.burstFireSettings.enabled = true;
 		burst.burstFireSettings.burstLength = 3;
 		burst.burstFireSettings.burstDelayBetweenBullets = 4;
-		burst.burstFireSettings.CurrentBurstFireCount = -1;
 		return burst;
 	}
 

@@ -45,13 +45,15 @@ public sealed class FirstPersonController : NetworkBehaviour
         public readonly Quaternion Rotation;
         public readonly Vector3 Velocity;
         public readonly Vector3 AngularVelocity;
+        public readonly Quaternion CameraRotation;
 
-        public ReconciliationData(Vector3 position, Quaternion rotation, Vector3 velocity, Vector3 angularVelocity) : this()
+        public ReconciliationData(Vector3 position, Quaternion rotation, Vector3 velocity, Vector3 angularVelocity, Quaternion cameraRotation) : this()
         {
             Position = position;
             Rotation = rotation;
             Velocity = velocity;
             AngularVelocity = angularVelocity;
+            CameraRotation = cameraRotation;
         }
 
         private uint _tick;
@@ -224,11 +226,12 @@ public sealed class FirstPersonController : NetworkBehaviour
         _rigidBody.Move(reconciliationData.Position, reconciliationData.Rotation);
         _rigidBody.linearVelocity = reconciliationData.Velocity;
         _rigidBody.angularVelocity = reconciliationData.AngularVelocity;
+        _camera.localRotation = reconciliationData.CameraRotation;
     }
 
     public override void CreateReconcile()
     {
-        ReconciliationData reconciliationData = new ReconciliationData(_rigidBody.position, _rigidBody.rotation, _rigidBody.linearVelocity, _rigidBody.angularVelocity);
+        ReconciliationData reconciliationData = new ReconciliationData(_rigidBody.position, _rigidBody.rotation, _rigidBody.linearVelocity, _rigidBody.angularVelocity, _camera.localRotation);
         Reconcile(reconciliationData);
     }
 }

@@ -35,7 +35,7 @@ public class PROJ_GrenadeLauncher_GrenadeScript : PROJ_BasicProjectile
 	protected override void OnCollide(Vector3 pos)
 	{
 		base.OnCollide(pos);
-		if (expended) return;
+		if (expended || !collisionsEnabled) return;
 		expended = true;
 		print(transform.position + " " + currentVelocity + " " + missingTimeSeconds + " " + pos);
 		Debug.Log("colliding at time: " + source.TimeManager.GetPreciseTick(TickType.Tick));

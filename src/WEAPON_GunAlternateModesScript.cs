@@ -21,6 +21,10 @@ public class WEAPON_GunAlternateModesScript : WEAPON_BasicGun
             // 8, and shots fire at 8, 4 and 0.
             burstFireSettings.CurrentBurstFireCount = (burstFireSettings.burstDelayBetweenBullets * (burstFireSettings.burstLength - 1));
         }
+        else
+        {
+            fireTheBullet();
+        }
     }
     public override void FixedUpdate()
     {
@@ -79,5 +83,5 @@ public class BurstFire : AltMode
 {
     public int burstLength;
     public int burstDelayBetweenBullets;
-    public int CurrentBurstFireCount;
+    public int CurrentBurstFireCount = -1;
 }

@@ -167,6 +167,12 @@ public class JobTests
 		Run("20");
 		Assert.Equal(70, Dummy.health.Value);
 		Assert.Equal(27, Player().weapon().currentAmmo);
+		// No shot before the trigger; with burst off, one shot a trigger.
+		Play("burst", "4");
+		Assert.Equal(30, Player().weapon().currentAmmo);
+		((WEAPON_GunAlternateModesScript)Player().weapon()).burstFireSettings.enabled = false;
+		Run("fire", "20");
+		Assert.Equal(90, Dummy.health.Value);
 	}
 
 	[Fact]
