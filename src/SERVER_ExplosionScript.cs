@@ -42,8 +42,8 @@ public class SERVER_ExplosionScript : MonoBehaviour
 		}
 		if (sizeLerpXZ.z < 0) return;
 		sizeLerpXZ.z += Time.fixedDeltaTime / wv_explosionLength;
-		float hmm = sizeLerpXZ.z * wv_explosionWidthMultiplier;
-		transform.localScale = new Vector3 (hmm, hmm, hmm);
+		float width = sizeLerpXZ.z * wv_explosionWidthMultiplier;
+		transform.localScale = new Vector3 (width, width, width);
 	}
     protected virtual void Explode() 
     {

@@ -55,23 +55,21 @@ public class SERVER_GameManagementScript : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     public void onClientJoin(NetworkConnection nc = null) //run on server, nc is filled with the calling connection
 	{
-        GameObject hmm;
         foreach (GameObject g in spawnOnClientStart)
         {
-            hmm = Instantiate(g, Vector3.zero, Quaternion.identity);
-            ServerManager.Spawn(hmm, nc);
+            GameObject spawned = Instantiate(g, Vector3.zero, Quaternion.identity);
+            ServerManager.Spawn(spawned, nc);
 
-			hmm.transform.position = new Vector3(N_Players.Count, 0.5f, 0);
+			spawned.transform.position = new Vector3(N_Players.Count, 0.5f, 0);
         }
     }
 	public override void OnStartServer() {
 		Instance = this;
 
-		GameObject hmm;
 		foreach (GameObject g in spawnOnServerStart)
         {
-            hmm = Instantiate(g, Vector3.zero, Quaternion.identity);
-            ServerManager.Spawn(hmm);
+            GameObject spawned = Instantiate(g, Vector3.zero, Quaternion.identity);
+            ServerManager.Spawn(spawned);
         }
     }
 
