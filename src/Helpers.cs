@@ -6,7 +6,7 @@ static class Helpers
 
 	for (int i=0 ; i<32 ; i++)
 	{
-		boolArray[i] = ((value & (uint)(1)) == (uint)(1));
+		boolArray[i] = ((value & 1) == 1);
 		value >>= 1;
 	}
 	return boolArray;

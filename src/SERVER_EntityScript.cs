@@ -80,7 +80,7 @@ public class SERVER_EntityScript : NetworkBehaviour
 				}
 				SetHealth(maxHealth);
                 S_combatTimer = 0;
-                pls.S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[UnityEngine.Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + new Vector3(0, 1, 0);
+                pls.S_teleportQueue = SERVER_MapScript.Instance.respawns_FFA[UnityEngine.Random.Range(0, SERVER_MapScript.Instance.respawns_FFA.Count)].position + Vector3.up;
 				pls.S_isTeleporting = true;
 				setIFrames(50);
                 killCredit = null;
@@ -160,6 +160,6 @@ public class SERVER_EntityScript : NetworkBehaviour
 
 	public void sendDamage(float prev, float next, bool asServer)
 	{
-		pls.TakeDamage((float)(prev-next)/(float)maxHealth);
+		pls.TakeDamage((prev-next)/maxHealth);
 	}
 }
