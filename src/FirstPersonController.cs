@@ -169,8 +169,7 @@ public sealed class FirstPersonController : NetworkBehaviour
     {
         if (IsOwner)
         {
-            MovementData movementData = new MovementData(_horizontal, _vertical, _jump, _pitch, _yaw);
-            Replicate(movementData);
+            Replicate(new MovementData(_horizontal, _vertical, _jump, _pitch, _yaw));
             return;
         }
 
@@ -231,7 +230,6 @@ public sealed class FirstPersonController : NetworkBehaviour
 
     public override void CreateReconcile()
     {
-        ReconciliationData reconciliationData = new ReconciliationData(_rigidBody.position, _rigidBody.rotation, _rigidBody.linearVelocity, _rigidBody.angularVelocity, _camera.localRotation);
-        Reconcile(reconciliationData);
+        Reconcile(new ReconciliationData(_rigidBody.position, _rigidBody.rotation, _rigidBody.linearVelocity, _rigidBody.angularVelocity, _camera.localRotation));
     }
 }

@@ -39,8 +39,7 @@ public class PROJ_GrenadeLauncher_GrenadeScript : PROJ_BasicProjectile
 		expended = true;
 		print(transform.position + " " + currentVelocity + " " + missingTimeSeconds + " " + pos);
 		Debug.Log("colliding at time: " + source.TimeManager.GetPreciseTick(TickType.Tick));
-		SERVER_ExplosionScript createdexplosion;
-		createdexplosion = Instantiate(explosionObj, pos, Quaternion.identity);
+		SERVER_ExplosionScript createdexplosion = Instantiate(explosionObj, pos, Quaternion.identity);
 		createdexplosion.source = source;
 		Destroy(gameObject);
 	}

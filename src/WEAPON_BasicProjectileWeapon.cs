@@ -63,8 +63,7 @@ public class WEAPON_BasicProjectileWeapon : SERVER_WeaponScript
         if (IsOwner)
         {
             PROJ_BasicProjectile bullet = Instantiate(projectilePrefab, tracerPos.position, this.transform.rotation);
-            Vector3 temp = Quaternion.Euler(source.GetTotalRotation()) * Vector3.forward;
-            bullet.PreStart(temp.normalized * projectileMuzzleVelocity);
+            bullet.PreStart((Quaternion.Euler(source.GetTotalRotation()) * Vector3.forward).normalized * projectileMuzzleVelocity);
             SFX_MainAudioSource.PlayOneShot(SFX_FireClip, SFX_FireVolume * CLIENT_ClientSettingsScript.Instance.cv_globalVolume);
             spreadLerp += new Vector2(-wv_spread.y, source.GetSpreadRand() * wv_spread.x);
 
